@@ -34,6 +34,24 @@ namespace excel_dde
             DebugConsole.CreateConsole();
         }
 
+        private void cmdStartExel_Click(object sender, EventArgs e)
+        {
+            app = new Excel.Application();
+            app.Visible = true;
+            // A new workbook has one sheet by default; each workbook needs three.
+            app.SheetsInNewWorkbook = 3;
+
+            wb1 = app.Workbooks.Add();
+            ws11 = (Excel.Worksheet)wb1.Worksheets[1];
+            ws12 = (Excel.Worksheet)wb1.Worksheets[2];
+            ws13 = (Excel.Worksheet)wb1.Worksheets[3];
+
+            wb2 = app.Workbooks.Add();
+            ws21 = (Excel.Worksheet)wb2.Worksheets[1];
+            ws22 = (Excel.Worksheet)wb2.Worksheets[2];
+            ws23 = (Excel.Worksheet)wb2.Worksheets[3];
+        }
+
         private void cmdCloseExcel_Click(object sender, EventArgs e)
         {
             // Passing false closes each workbook without saving and without a save prompt.
