@@ -88,7 +88,7 @@ namespace excel_dde
             // elapsed second. For example, B1 = 5000 after 2000 ms gives 6 * 5000 * 1000 / 2000 =
             // 15000 cells/sec.
             Console.WriteLine("workbook 1 speed = {0:#} cells / sec", 6 * ws11.Cells[1, 2].Value2 * 1000.0 / sw.ElapsedMilliseconds);
-            Console.WriteLine("workbook 1 last value: Trade: {0}, {1}, Bid: {2}, {3}, Ask: {4}, {5}", ws11.Cells[1, 1].Value2, ws11.Cells[1, 2].Value2, ws12.Cells[1, 1].Value2, ws12.Cells[1, 2].Value2, ws13.Cells[1, 1].Value2, ws13.Cells[1, 2].Value2);
+            Console.WriteLine("workbook 1 last value: Trade: {0}, {1}, Bid: {2}, {3}, Ask: {4}, {5}", ws11.Cells[1, 1].Value2, ws11.Cells[1, 2].Value2, ws11.Cells[1, 3].Value2, ws11.Cells[1, 4].Value2, ws11.Cells[1, 5].Value2, ws11.Cells[1, 6].Value2);
 
             Console.WriteLine("workbook 2 speed = {0:#} cells / sec", 6 * ws21.Cells[1, 2].Value2 * 1000.0 / sw.ElapsedMilliseconds);
             Console.WriteLine("workbook 2 last value: Trade: {0}, {1}, Bid: {2}, {3}, Ask: {4}, {5}", ws21.Cells[1, 1].Value2, ws21.Cells[1, 2].Value2, ws22.Cells[1, 1].Value2, ws22.Cells[1, 2].Value2, ws23.Cells[1, 1].Value2, ws23.Cells[1, 2].Value2);
@@ -147,14 +147,13 @@ namespace excel_dde
             int tradeVolume = 1;
 
             decimal currentBid = 1000.01M;
-            int quantityBid = 10000;
+            int quantityBid = 10001;
 
             decimal currentAsk = 5000.01M;
-            int quantityAsk = 50000;
+            int quantityAsk = 50001;
 
             // This loop does the same work as Wb1Thread, but spreads trade, bid and ask across
-            // three sheets, using columns 1 and 2 of each. Its quantities start one lower, at
-            // 10000 and 50000.
+            // three sheets, using columns 1 and 2 of each.
             while (!flagExitPrice2)
             {
                 ws21.Cells[1, 2] = tradeVolume;
