@@ -86,7 +86,12 @@ namespace Microsoft.Office.Interop.Excel
     {
         internal readonly ConcurrentDictionary<Tuple<int, int>, object> values = new ConcurrentDictionary<Tuple<int, int>, object>();
 
-        public Range Cells { get { return new Range(this, null); } }
+        public Range Cells { get; }
+
+        internal Worksheet()
+        {
+            Cells = new Range(this, null);
+        }
     }
 
     // The cells of a sheet; reading one gives a Range of that cell, whose Value2 holds what was written
