@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 
 namespace Microsoft.Office.Interop.Excel
 {
@@ -55,16 +56,18 @@ namespace Microsoft.Office.Interop.Excel
     {
         readonly Workbooks owner;
         public Sheets Worksheets { get; }
+        internal bool closed;
 
         internal Workbook(Workbooks owner, int sheets)
         {
             this.owner = owner;
-            Worksheets = new Sheets(sheets);
+            Worksheets = new Sheets(this, sheets);
         }
 
         // Nothing is ever saved here, whatever SaveChanges asks.
         public void Close(bool SaveChanges)
         {
+            closed = true;
             Console.WriteLine("Excel closed a workbook without saving, {0} still open", owner.Close(this));
         }
     }
@@ -73,9 +76,9 @@ namespace Microsoft.Office.Interop.Excel
     {
         readonly List<Worksheet> sheets = new List<Worksheet>();
 
-        internal Sheets(int count)
+        internal Sheets(Workbook workbook, int count)
         {
-            for (int i = 0; i < count; i++) sheets.Add(new Worksheet());
+            for (int i = 0; i < count; i++) sheets.Add(new Worksheet(workbook));
         }
 
         // 1-based, as in Excel
@@ -86,15 +89,18 @@ namespace Microsoft.Office.Interop.Excel
     {
         internal readonly ConcurrentDictionary<Tuple<int, int>, object> values = new ConcurrentDictionary<Tuple<int, int>, object>();
 
+        internal readonly Workbook workbook;
         public Range Cells { get; }
 
-        internal Worksheet()
+        internal Worksheet(Workbook workbook)
         {
+            this.workbook = workbook;
             Cells = new Range(this, null);
         }
     }
 
-    // The cells of a sheet; reading one gives a Range of that cell, whose Value2 holds what was written
+    // The cells of a sheet; reading one gives a Range of that cell, whose Value2 holds what was written.
+    // As in Excel, the cells of a closed workbook can be neither read nor written.
     public class Range
     {
         readonly Worksheet sheet;
@@ -110,11 +116,21 @@ namespace Microsoft.Office.Interop.Excel
         {
             get
             {
+                Check();
                 object value;
                 sheet.values.TryGetValue(Tuple.Create(row, column), out value);
                 return new Range(sheet, value);
             }
-            set { sheet.values[Tuple.Create(row, column)] = value; }
+            set
+            {
+                Check();
+                sheet.values[Tuple.Create(row, column)] = value;
+            }
+        }
+
+        void Check()
+        {
+            if (sheet.workbook.closed) throw new COMException("The workbook of this sheet is closed");
         }
     }
 }
