@@ -23,6 +23,8 @@ namespace excel_dde
 
         bool flagExitPrice1 = false;
         bool flagExitPrice2 = false;
+        Thread thWb1 = null;
+        Thread thWb2 = null;
 
         Stopwatch sw = new Stopwatch();
 
@@ -54,6 +56,12 @@ namespace excel_dde
 
         private void cmdCloseExcel_Click(object sender, EventArgs e)
         {
+            // The writer threads are stopped first, as the cells of a closed workbook can't be written.
+            flagExitPrice1 = true;
+            flagExitPrice2 = true;
+            if (thWb1 != null) thWb1.Join();
+            if (thWb2 != null) thWb2.Join();
+
             // Passing false closes each workbook without saving and without a save prompt.
             wb1.Close(false);
             wb2.Close(false);
@@ -62,11 +70,11 @@ namespace excel_dde
 
         private void cmdWritePrice_Click(object sender, EventArgs e)
         {
-            Thread thWb1 = new Thread(Wb1Thread);
+            thWb1 = new Thread(Wb1Thread);
             thWb1.IsBackground = true;
             thWb1.Start();
 
-            Thread thWb2 = new Thread(Wb2Thread);
+            thWb2 = new Thread(Wb2Thread);
             thWb2.IsBackground = true;
             thWb2.Start();
 

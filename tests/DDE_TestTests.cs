@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -107,11 +108,19 @@ namespace excel_dde
             AssertTick(Cell("ws21", 1), Cell("ws21", 2), Cell("ws22", 1), Cell("ws22", 2), Cell("ws23", 1), Cell("ws23", 2));
         }
 
-        [Fact]
-        public void CloseExcelClosesBothWorkbooksWithoutSavingAndQuits()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CloseExcelClosesBothWorkbooksWithoutSavingAndQuits(bool writing)
         {
             Open();
             Click("cmdStartExel");
+            if (writing)
+            {
+                // The writers still running are stopped before the workbooks close
+                Click("cmdWritePrice");
+                WaitFor(() => Output().Contains("workbook 1: tradeVolume = 1000") && Output().Contains("workbook 2: tradeVolume = 1000"));
+            }
             Click("cmdCloseExcel");
             Assert.Equal(new[]
             {
@@ -121,7 +130,7 @@ namespace excel_dde
                 "Excel closed a workbook without saving, 0 still open",
                 "Excel quit",
                 ""
-            }, Output().Split('\n'));
+            }, Output().Split('\n').Where(line => !line.StartsWith("workbook ") && line != "Writing Started"));
         }
     }
 }
