@@ -70,6 +70,11 @@ namespace excel_dde
 
         private void cmdWritePrice_Click(object sender, EventArgs e)
         {
+            // The flags are cleared here, not when a loop ends, so that one Stop Price stops every loop
+            // that is running and a later WritePrice click runs them again.
+            flagExitPrice1 = false;
+            flagExitPrice2 = false;
+
             thWb1 = new Thread(Wb1Thread);
             thWb1.IsBackground = true;
             thWb1.Start();
@@ -143,9 +148,6 @@ namespace excel_dde
                 currentAsk += 0.01M;
                 quantityAsk++;
             }
-
-            // The flag is reset so that a later WritePrice click can run this loop again.
-            flagExitPrice1 = false;
         }
 
         //Thread 함수
@@ -183,9 +185,6 @@ namespace excel_dde
                 currentAsk += 0.01M;
                 quantityAsk++;
             }
-
-            // The flag is reset so that a later WritePrice click can run this loop again.
-            flagExitPrice2 = false;
         }
 
 

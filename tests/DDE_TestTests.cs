@@ -94,8 +94,8 @@ namespace excel_dde
                 Click("cmdWritePrice");
                 WaitFor(() => Output().Contains("workbook 1: tradeVolume = 1000") && Output().Contains("workbook 2: tradeVolume = 1000"));
                 Click("cmdStopPrice");
-                // The loops reset their flags when they end
-                WaitFor(() => !(bool)Field("flagExitPrice1") && !(bool)Field("flagExitPrice2"));
+                // Stop Price ends both loops
+                WaitFor(() => !((Thread)Field("thWb1")).IsAlive && !((Thread)Field("thWb2")).IsAlive);
             }
 
             string stopped = Output();
