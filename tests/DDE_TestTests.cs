@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -92,7 +93,8 @@ namespace excel_dde
             {
                 output.GetStringBuilder().Clear();
                 Click("cmdWritePrice");
-                WaitFor(() => Output().Contains("workbook 1: tradeVolume = 1000") && Output().Contains("workbook 2: tradeVolume = 1000"));
+                // The speed is per elapsed millisecond, so at least one has to pass
+                WaitFor(() => Output().Contains("workbook 1: tradeVolume = 1000") && Output().Contains("workbook 2: tradeVolume = 1000") && ((Stopwatch)Field("sw")).ElapsedMilliseconds > 0);
                 Click("cmdStopPrice");
                 // Stop Price ends both loops
                 WaitFor(() => !((Thread)Field("thWb1")).IsAlive && !((Thread)Field("thWb2")).IsAlive);
