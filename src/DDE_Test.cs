@@ -83,8 +83,8 @@ namespace excel_dde
             thWb2.IsBackground = true;
             thWb2.Start();
 
-            // The timer restarts after both threads are started, so thread start-up time counts
-            // toward the measured interval.
+            // The timer restarts after both threads are started, so thread start-up time doesn't
+            // count toward the measured interval.
             sw.Restart();
             Console.WriteLine("Writing Started");
         }
